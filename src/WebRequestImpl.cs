@@ -35,7 +35,7 @@ namespace BridaFen
         /// The constructor reads this value before any caller can set it. Assigning the property
         /// later has no effect on the ServicePoint.
         /// </summary>
-        public int ConnectionLeaseTimeout { get; set; } = 300000;
+        public int ConnectionLeaseTimeout { get; set; } = Common.DefaultConnectionLeaseTimeout;
 
         public WebRequestImpl(string webRequestUri)
         {
