@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Threading;
 using BridaFen;
 using Xunit;
 
@@ -77,6 +79,18 @@ namespace BridaFen.Tests
 
             Assert.Equal(1, result);
             Assert.Contains("alice true 123456 Changed-Passw0rd", File.ReadAllLines(server.UsersFile));
+        }
+
+        [Fact]
+        public void AppendUserAgentString_AppendsOnceAndTheRequestsCarryIt()
+        {
+            Assert.Equal(-1, bridaFen.appendUserAgentString(" "));
+            Assert.Equal(0, bridaFen.appendUserAgentString(" SignInTests/1.0"));
+            Assert.EndsWith(" SignInTests/1.0", bridaFen.getUserAgent());
+            Assert.Equal(1, bridaFen.appendUserAgentString(" SignInTests/1.0"));
+
+            Assert.Equal(9, bridaFen.displayWidget(0, "bob", 1));
+            Assert.True(SpinWait.SpinUntil(() => server.Requests.ToArray().Any(line => line.StartsWith("/authn ") && line.Contains(" SignInTests/1.0 ")), 5000));
         }
 
         [Fact]

@@ -5,7 +5,7 @@ namespace Host
 {
     /// <summary>
     /// Does the native sign-in component's part: creates BridaFenClass through BridaFenInterface
-    /// and prints what its calls return. Usage: Host USERNAME [FLOW]
+    /// and prints what its calls return. Usage: Host USERNAME [FLOW] [USER_AGENT_SUFFIX]
     /// </summary>
     public class Program
     {
@@ -16,6 +16,11 @@ namespace Host
             Console.WriteLine("isRdpOnly: " + bridaFen.isRdpOnly());
             Console.WriteLine("displayPasswordResetLink: " + bridaFen.displayPasswordResetLink());
             Console.WriteLine("getDomainName: " + bridaFen.getDomainName());
+            if (args.Length > 2)
+            {
+                Console.WriteLine("appendUserAgentString: " + bridaFen.appendUserAgentString(args[2]));
+                Console.WriteLine("getUserAgent: " + bridaFen.getUserAgent());
+            }
             Console.WriteLine("displayWidget: " + bridaFen.displayWidget(0, args[0], args.Length > 1 ? long.Parse(args[1]) : 1));
         }
     }
