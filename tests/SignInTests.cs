@@ -18,7 +18,7 @@ namespace BridaFen.Tests
         public SignInTests(IdentityServerFixture server)
         {
             this.server = server;
-            server.Requests.Clear();
+            server.ForgetRequests();
             Settings.Write(("ServerUrl", server.Url));
         }
 
@@ -48,7 +48,7 @@ namespace BridaFen.Tests
                 form =>
                 {
                     Assert.Equal("Enter the verification code", Dialogs.Find(form, "messageLabel").Text);
-                    Assert.DoesNotContain(server.Requests, line => line.StartsWith("/verify"));
+                    Assert.Empty(server.RequestsTo("/verify"));
                     Dialogs.Find(form, "passCodeTextBox").Text = "999999";
                     Dialogs.Click(form, "submitButton");
                 },
@@ -90,7 +90,7 @@ namespace BridaFen.Tests
             Assert.Equal(1, bridaFen.appendUserAgentString(" SignInTests/1.0"));
 
             Assert.Equal(9, bridaFen.displayWidget(0, "bob", 1));
-            Assert.True(SpinWait.SpinUntil(() => server.Requests.ToArray().Any(line => line.StartsWith("/authn ") && line.Contains(" SignInTests/1.0 ")), 5000));
+            Assert.True(SpinWait.SpinUntil(() => server.RequestsTo("/authn").Any(line => line.Contains(" SignInTests/1.0 ")), 5000));
         }
 
         [Fact]

@@ -46,7 +46,7 @@ namespace BridaFen.Tests
     public class IdentityServerFixture : IDisposable
     {
         private readonly Process server = new Process();
-        public readonly List<string> Requests = new List<string>();
+        private readonly List<string> requests = new List<string>();
         public readonly string Url = Settings.UnusedUrl();
         public readonly string UsersFile = Path.GetTempFileName();
 
@@ -57,15 +57,34 @@ namespace BridaFen.Tests
             ManualResetEventSlim listening = new ManualResetEventSlim();
             server.OutputDataReceived += (sender, e) =>
             {
-                lock (Requests)
+                lock (requests)
                 {
-                    Requests.Add(e.Data ?? "");
+                    requests.Add(e.Data ?? "");
                 }
                 listening.Set();
             };
             server.Start();
             server.BeginOutputReadLine();
             Assert.True(listening.Wait(30000), "the identity server stand-in did not start");
+        }
+
+        /// <summary>
+        /// The lines printed for requests to the path since the last ForgetRequests.
+        /// </summary>
+        public string[] RequestsTo(string path)
+        {
+            lock (requests)
+            {
+                return requests.Where(line => line.StartsWith(path + " ")).ToArray();
+            }
+        }
+
+        public void ForgetRequests()
+        {
+            lock (requests)
+            {
+                requests.Clear();
+            }
         }
 
         public void Dispose()
