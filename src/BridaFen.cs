@@ -15,7 +15,7 @@ namespace BridaFen
         const int URLMON_OPTION_USERAGENT = 0x10000001;
         private static uint E_OUTOFMEMORY = 0x8007000E;
         private string userAgent = "";
-        private const string MFA_FALURE_MESSAGE = "Multi Factor Authentication Failed";
+        private const string MFA_FAILURE_MESSAGE = "Multi Factor Authentication Failed";
 
         [DllImport("Urlmon", CharSet = CharSet.Ansi, ExactSpelling = true, BestFitMapping = true, ThrowOnUnmappableChar = false)]
         static extern uint ObtainUserAgentString(int dwOption, StringBuilder userAgent, ref int length);
@@ -223,7 +223,7 @@ namespace BridaFen
         public void displayMessageBox(WindowWrapper parent)
         {
             OktaMessageBox oktaMessageBox = new OktaMessageBox();
-            oktaMessageBox.setLabel2Text(MFA_FALURE_MESSAGE);
+            oktaMessageBox.setLabel2Text(MFA_FAILURE_MESSAGE);
             oktaMessageBox.ShowDialog(parent);
         }
 
