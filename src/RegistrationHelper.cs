@@ -44,17 +44,17 @@ namespace BridaFen
             // C:\x\Foo.dll gives C:\x\Foo.tlb.
             string tlbPath = Path.Combine(Path.GetDirectoryName(path), Path.GetFileNameWithoutExtension(path) + ".tlb");
 
-            ITypeLib registrar = null;
+            ITypeLib typeLib = null;
             // PreserveSig is false, so a failing HRESULT is thrown as an exception before the null
             // check runs.
-            LoadTypeLib(tlbPath, out registrar);
+            LoadTypeLib(tlbPath, out typeLib);
 
-            if (registrar == null)
+            if (typeLib == null)
             {
                 throw new InvalidComObjectException("Failed to load type library from path " + tlbPath);
             }
 
-            RegisterTypeLib(registrar, tlbPath, null);
+            RegisterTypeLib(typeLib, tlbPath, null);
         }
         #endregion
     }
