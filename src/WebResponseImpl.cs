@@ -14,12 +14,10 @@ namespace BridaFen
             // The stream is consumed on the first read, so a second read returns an empty string.
             get
             {
-                string body = string.Empty;
                 using (var streamReader = new StreamReader(webResponse.GetResponseStream()))
                 {
-                    body = streamReader.ReadToEnd();
+                    return streamReader.ReadToEnd();
                 }
-                return body;
             }
         }
 
